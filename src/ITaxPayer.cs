@@ -1,0 +1,7 @@
+namespace Sage.PL.ElectronicTaxDeclarations
+{
+    public interface ITaxPayer
+    {
+        TaxPayerRole Role { get; }
+    }
+}
