@@ -64,7 +64,7 @@ public static class Program
 
     private static Int32 Print(String what, IResult result)
     {
-        Console.WriteLine("{0}: {1}{2}", what, result.Error ? "błąd" : "OK", result is InfoResult ? " (" + ((InfoResult)result).Info + ")" : "");
+        Console.WriteLine("{0}: {1}{2}", what, result.Error ? "błąd" : "OK", result is InfoResult info && info.Info != null ? " (" + info.Info + ")" : "");
         foreach (String message in result.Messages)
             Console.WriteLine("  " + message);
         return result.Error ? 1 : 0;

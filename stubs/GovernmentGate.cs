@@ -3,6 +3,7 @@
 using Sage.PL.ElectronicTaxDeclarations;
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Security.Cryptography;
 using System.Xml;
 
@@ -26,7 +27,7 @@ namespace GovernmentGate
             referenceNumber = null;
             try
             {
-                new XmlDocument().Load(new System.IO.MemoryStream(document));
+                new XmlDocument().Load(new MemoryStream(document));
             }
             catch (XmlException exc)
             {
