@@ -130,8 +130,9 @@ namespace Sage.PL.ElectronicTaxDeclarations.Service
                     CResult result2 = new CResult("ConversionTaxDeclarationWizard._AddDeclarations->Loop");
 
                     // An exception inside this try marks only this declaration as failed, and the
-                    // loop goes on. A return of result2 leaves _AddDeclarations at once, so later
-                    // declarations are skipped and ReportDetail is not written.
+                    // loop goes on. A failed document type lookup returns result2, leaving
+                    // _AddDeclarations at once, so later declarations are skipped and ReportDetail
+                    // is not written.
                     try
                     {
                         Sage.PL.Documents.IDocumentsType typeDoc = null;
@@ -245,8 +246,7 @@ namespace Sage.PL.ElectronicTaxDeclarations.Service
 
                                 if (elementUser0 == null)
                                 {
-                                    result2.Add(new Exception("Błąd dodania elementu do słownika" + user.Name));
-                                    return result2;
+                                    throw new Exception("Błąd dodania elementu do słownika" + user.Name);
                                 }
 
                                 // IssuedById is read from the concrete Document type.
@@ -257,25 +257,25 @@ namespace Sage.PL.ElectronicTaxDeclarations.Service
 
                                     if (elementUser == null)
                                     {
-                                        result2.Add(new Exception("Błąd dodania elementu do słownika" + user.Name));
-                                        return result2;
+                                        throw new Exception("Błąd dodania elementu do słownika" + user.Name);
                                     }
                                 }
                                 else
                                 {
-                                    result2.Add(new Exception("Błąd odczytu dokumentu globalnego."));
-                                    return result2;
+                                    throw new Exception("Błąd odczytu dokumentu globalnego.");
                                 }
 
                                 List<IIdentifier> ElementsIds = new List<IIdentifier> { elementUser0.Id, elementUser.Id };
                                 List<IIdentifier> DocumentsIds = new List<IIdentifier> { new CIdentifier(doc.Id.GuidId) };
 
                                 if (result2.Check(DBDocuments.FDocuments.ChangeDocumentsSecurity(DocumentsIds, ElementsIds, DBDocuments.SecurityChangeKind.Add)).Error)
-                                    return result2;
+                                    throw new Exception(String.Format("Błąd zapisania deklaracji o nazwie '{0}' do bazy danych.", decl.Name));
                             }
 
                             if (result2.Success)
                                 sc.Complete();
+                            else
+                                throw new Exception(String.Format("Błąd zapisania deklaracji o nazwie '{0}' do bazy danych.", decl.Name));
                         }
 
                         od = od + decl.Name + " : Dokument zaimportowany poprawnie.\n";
