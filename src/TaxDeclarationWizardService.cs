@@ -90,19 +90,19 @@ namespace Sage.PL.ElectronicTaxDeclarations.Service
                     filter.AddCriterion(new FilterCriterion(condition2));
                 }
 
-                IDREnumerable<DBDocument> readednttdats;
-                if (result.Check(FDocuments.GetDocuments(out readednttdats, filter.Conditions)).Error)
+                IDREnumerable<DBDocument> documents;
+                if (result.Check(FDocuments.GetDocuments(out documents, filter.Conditions)).Error)
                     return result;
 
                 // Only the first match is taken; the using disposes the enumerable even after the
                 // break.
-                if (readednttdats != null)
+                if (documents != null)
                 {
-                    using (readednttdats)
+                    using (documents)
                     {
-                        foreach (DBDocument dbndtt in readednttdats)
+                        foreach (DBDocument document in documents)
                         {
-                            declarationIdentifier = dbndtt.Id;
+                            declarationIdentifier = document.Id;
                             declarationExists = true;
                             break;
                         }
