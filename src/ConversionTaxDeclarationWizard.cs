@@ -47,8 +47,8 @@ namespace Sage.PL.ElectronicTaxDeclarations.Service
             _conversionCreatorSteps = new List<int>();
 
             // The step keys fix the page order: location, list, closing text.
-            Steps.Add(0x00, new CustomWizardStep<WizConversionSource>("Lokalizacja e-Deklaracji", _crtWizConversionSource, _NotifityConversionSource));
-            Steps.Add(0x01, new CustomWizardStep<WizConversionList>("Lista e-Deklaracji", _crtWizConversionList, _NotofityConversionList));
+            Steps.Add(0x00, new CustomWizardStep<WizConversionSource>("Lokalizacja e-Deklaracji", _crtWizConversionSource, _NotifyConversionSource));
+            Steps.Add(0x01, new CustomWizardStep<WizConversionList>("Lista e-Deklaracji", _crtWizConversionList, _NotifyConversionList));
             this.Steps.Add(0x02, new TextWizardStep("Zakończenie", "Kliknij Zakończ aby przeprowadzić konwersję wybranych deklaracji podatkowych do Repozytorium Dokumentów."));
 
             // The report control is shown as the perform step; _AddDeclarations writes its
@@ -68,7 +68,7 @@ namespace Sage.PL.ElectronicTaxDeclarations.Service
         /// <returns>
         ///  true - jeżeli udało się przeprowadzić wyszukanie deklaracji, false - w przeciwnym razie.
         /// </returns>
-        private Boolean _NotifityConversionSource()
+        private Boolean _NotifyConversionSource()
         {
             Boolean result = _crtWizConversionSource.AfterWizardNextClicked();
 
@@ -90,7 +90,7 @@ namespace Sage.PL.ElectronicTaxDeclarations.Service
         /// <returns>
         ///  true - jeżeli udało się rozpocząć krok, false - w przeciwnym razie.
         /// </returns>
-        private Boolean _NotofityConversionList()
+        private Boolean _NotifyConversionList()
         {
             // Returning false keeps the wizard on the list page while no declaration is ticked.
             if (_crtWizConversionList.DeclarationCheckedCount() > 0)
