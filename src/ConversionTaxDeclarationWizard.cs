@@ -75,7 +75,7 @@ namespace Sage.PL.ElectronicTaxDeclarations.Service
             // SetConversionData is called only after a successful search.
             if (result)
             {
-                _crtWizConversionList.SetConversionData(_crtWizConversionSource.PatchFolder);
+                _crtWizConversionList.SetConversionData(_crtWizConversionSource.FolderPath);
             }
 
             // Runs whether or not the search succeeded.

@@ -24,7 +24,7 @@ namespace Tests
                 + "<Deklaracja Nazwa=\"brak\" Plik=\"brak.xml\"/>");
 
             ConversionTaxDeclarationWizard wizard = new ConversionTaxDeclarationWizard();
-            ((WizConversionSource)wizard.Steps[0].Control).PatchFolder = folder;
+            ((WizConversionSource)wizard.Steps[0].Control).FolderPath = folder;
             Assert.True(wizard.Steps[0].Notification());
             Assert.Equal(4, ((WizConversionList)wizard.Steps[1].Control).DeclarationCheckedCount());
             Assert.True(wizard.Steps[1].Notification());
@@ -56,7 +56,7 @@ namespace Tests
             ConversionTaxDeclarationWizard wizard = new ConversionTaxDeclarationWizard();
             try
             {
-                ((WizConversionSource)wizard.Steps[0].Control).PatchFolder = folder;
+                ((WizConversionSource)wizard.Steps[0].Control).FolderPath = folder;
                 Assert.True(wizard.Steps[0].Notification());
                 Assert.True(wizard.Steps[1].Notification());
                 wizard.Perform();

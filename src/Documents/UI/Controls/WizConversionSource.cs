@@ -18,10 +18,10 @@ namespace Sage.PL.ElectronicTaxDeclarations.Documents.UI.Controls
             Button browse = new Button { Text = "Przeglądaj...", Location = new Point(456, 30), AutoSize = true };
             browse.Click += (sender, e) =>
             {
-                using (FolderBrowserDialog dialog = new FolderBrowserDialog { SelectedPath = PatchFolder })
+                using (FolderBrowserDialog dialog = new FolderBrowserDialog { SelectedPath = FolderPath })
                 {
                     if (dialog.ShowDialog(this) == DialogResult.OK)
-                        PatchFolder = dialog.SelectedPath;
+                        FolderPath = dialog.SelectedPath;
                 }
             };
             Controls.Add(new Label { Text = "Folder z e-Deklaracjami:", Location = new Point(8, 12), AutoSize = true });
@@ -29,7 +29,7 @@ namespace Sage.PL.ElectronicTaxDeclarations.Documents.UI.Controls
             Controls.Add(browse);
         }
 
-        public String PatchFolder
+        public String FolderPath
         {
             get { return _folder.Text; }
             set { _folder.Text = value; }
@@ -41,12 +41,12 @@ namespace Sage.PL.ElectronicTaxDeclarations.Documents.UI.Controls
         public Boolean AfterWizardNextClicked()
         {
             String warning = null;
-            if (String.IsNullOrWhiteSpace(PatchFolder))
+            if (String.IsNullOrWhiteSpace(FolderPath))
                 warning = "Nie wskazano folderu z e-Deklaracjami.";
-            else if (!Directory.Exists(PatchFolder))
-                warning = String.Format("Folder '{0}' nie istnieje.", PatchFolder);
-            else if (!File.Exists(Path.Combine(PatchFolder, FolderDeclaration.IndexFileName)))
-                warning = String.Format("W folderze '{0}' nie ma pliku '{1}' z listą e-Deklaracji.", PatchFolder, FolderDeclaration.IndexFileName);
+            else if (!Directory.Exists(FolderPath))
+                warning = String.Format("Folder '{0}' nie istnieje.", FolderPath);
+            else if (!File.Exists(Path.Combine(FolderPath, FolderDeclaration.IndexFileName)))
+                warning = String.Format("W folderze '{0}' nie ma pliku '{1}' z listą e-Deklaracji.", FolderPath, FolderDeclaration.IndexFileName);
 
             if (warning == null)
                 return true;
