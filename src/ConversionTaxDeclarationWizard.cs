@@ -109,9 +109,9 @@ namespace Sage.PL.ElectronicTaxDeclarations.Service
         /// <returns>Wynik dodania deklaracji</returns>
         private IResult _AddDeclarations(IDeclaration[] declarations)
         {
-            // od builds the text report stored in ReportDetail: a start line, one line per
+            // report is the text stored in ReportDetail: a start line, one line per
             // declaration, then the totals.
-            String od;
+            String report;
             // cont is reused across iterations and is only read when GetDeclaration reports
             // success.
             String cont = null;
@@ -120,8 +120,8 @@ namespace Sage.PL.ElectronicTaxDeclarations.Service
 
             try
             {
-                od = "";
-                od = od + "Rozpoczęcie procesu konwersji.\n";
+                report = "";
+                report = report + "Rozpoczęcie procesu konwersji.\n";
 
                 _crtWizConversionReport.ImportedNo = declarations.Length;
 
@@ -278,7 +278,7 @@ namespace Sage.PL.ElectronicTaxDeclarations.Service
                                 throw new Exception(String.Format("Błąd zapisania deklaracji o nazwie '{0}' do bazy danych.", decl.Name));
                         }
 
-                        od = od + decl.Name + " : Dokument zaimportowany poprawnie.\n";
+                        report = report + decl.Name + " : Dokument zaimportowany poprawnie.\n";
                         _crtWizConversionReport.ImportedOKNo++;
                     }
                     catch (Exception exc)
@@ -286,16 +286,16 @@ namespace Sage.PL.ElectronicTaxDeclarations.Service
                         // Counted as failed: the message goes into the report and the next
                         // declaration is processed.
                         _crtWizConversionReport.ImportedErrorNo++;
-                        od = od + decl.Name + " : Błąd - " + exc.Message + "\n";
+                        report = report + decl.Name + " : Błąd - " + exc.Message + "\n";
                     }
                 }
 
-                od = od + "Zakończenie procesu konwersji.\n";
-                od = od + "Liczba deklaracji importowanych: " + _crtWizConversionReport.ImportedNo.ToString() + "\n";
-                od = od + "Liczba deklaracji zaimportowanych poprawnie: " + _crtWizConversionReport.ImportedOKNo.ToString() + "\n";
-                od = od + "Liczba deklaracji niezaimportowanych - błąd: " + _crtWizConversionReport.ImportedErrorNo.ToString() + "\n";
+                report = report + "Zakończenie procesu konwersji.\n";
+                report = report + "Liczba deklaracji importowanych: " + _crtWizConversionReport.ImportedNo.ToString() + "\n";
+                report = report + "Liczba deklaracji zaimportowanych poprawnie: " + _crtWizConversionReport.ImportedOKNo.ToString() + "\n";
+                report = report + "Liczba deklaracji niezaimportowanych - błąd: " + _crtWizConversionReport.ImportedErrorNo.ToString() + "\n";
 
-                _crtWizConversionReport.ReportDetail = od;
+                _crtWizConversionReport.ReportDetail = report;
             }
             catch (Exception exc)
             {
