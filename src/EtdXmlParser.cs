@@ -115,7 +115,7 @@ namespace Sage.PL.ElectronicTaxDeclarations.Service
                                 case 4: quarterTxt = "IV"; break;
                             }
 
-                            forDateDescription += String.Format("/{0}", String.Format("{0}", quarterTxt));
+                            forDateDescription += String.Format("/{0}", quarterTxt);
 
                             // Quarter q covers months 3q-2 to 3q, so Kwartal 3 appends "/III" and
                             // sets the range from day 1 of month 7 to day 30 of month 9.
